@@ -37,9 +37,9 @@ namespace JSON.Email
             using (MailMessage message = new MailMessage())
             {
                 message.From = new MailAddress(Email, DisplayName);
-                // To.Add parses toEmail and throws on a malformed or empty address before anything
-                // is sent.
-                message.To.Add(toEmail);
+                // MailAddress parses toEmail and throws on a malformed or empty address before
+                // anything is sent.
+                message.To.Add(new MailAddress(toEmail, toDisplayName));
                 message.Subject = subject;
                 message.IsBodyHtml = isBodyHtml;
                 message.Body = body;
