@@ -26,8 +26,7 @@ namespace JSON.Email
         public void Send(string toEmail, string subject, string body, bool isBodyHtml = true)
         {
             // The three-argument overload passes toEmail for both parameters, so the recipient's
-            // display name is the address itself, and the four-argument overload is chosen over
-            // the optional isBodyHtml.
+            // display name is the address itself.
             Send(toEmail, toEmail, subject, body, isBodyHtml);
         }
 
