@@ -6,7 +6,6 @@ using System.Linq;
 using System.Net.Mail;
 using System.Threading;
 using System.Threading.Tasks;
-using JSON.Email;
 using MimeKit;
 using SmtpServer;
 using SmtpServer.Authentication;
